@@ -144,9 +144,8 @@ namespace Rail_Track_Viewer.ViewModel
 
                     if (SelectedPhotoInfoItem == null)
                     {
-                      // With nothing selected, forward playback starts at the last record and so
-                      // shows just that one.
-                      this.SelectedPhotoInfoItem = PhotoInfoItems.Last();
+                      // With nothing selected, forward playback starts at the first record.
+                      this.SelectedPhotoInfoItem = PhotoInfoItems.First();
                     }
 
                     // Count is read each pass, so a reload that shrinks the list ends the loop
@@ -230,6 +229,12 @@ namespace Rail_Track_Viewer.ViewModel
           catch (Exception ex)
           {
             // chyba
+            MessageBox.Show(
+              "Nepodařilo se načíst fotografii.",
+              "Rail Track Viewer",
+              MessageBoxButton.OK,
+              MessageBoxImage.Information
+            );
           }
         }
 
@@ -271,8 +276,8 @@ namespace Rail_Track_Viewer.ViewModel
     }
 
     /// <summary>
-    /// Returns an empty list when no CSV is found or reading fails; rows read before a failure are
-    /// discarded.
+    /// Returns an empty list when no CSV is found; when reading fails, the rows read before the
+    /// failure are returned.
     /// </summary>
     private List<ImgInfo> getPhotoInfo(string filePath)
     {
