@@ -429,8 +429,8 @@ namespace Rail_Track_Viewer.ViewModel
       }
       catch (Exception ex)
       {
-        // Any error, including a missing header or a bad row, ends here and shows a message with
-        // an empty list returned.
+        // Any error, including a missing header or a bad row, ends here and shows a message; the
+        // rows read before it are returned.
         MessageBox.Show(
           "Nepodařilo se načíst celý soubor.",
           "Rail Track Viewer",
